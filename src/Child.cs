@@ -106,6 +106,7 @@ namespace MultiChild
           cmd.Parameters.AddWithValue("@ParentNumber", parent.ParentNumber);
           var args = new DataPortalHookArgs(cmd);
           DoInsertUpdate(cmd);
+          cmd.Parameters["@ChildID"].Direction = System.Data.ParameterDirection.Output;
           cmd.ExecuteNonQuery();
           // ChildID is reloaded from @ChildID after the procedure runs. MarkOld then makes the
           // next save an update.

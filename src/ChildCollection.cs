@@ -141,7 +141,9 @@ public Criteria(Int32 parentID, Int32 parentNumber)
 
     public static ChildCollection GetChildCollection(Int32 ParentID, Int32 ParentNumber)
     {
-      return null;
+      ChildCollection coll = DataPortal.Fetch<ChildCollection>(new Criteria(ParentID, ParentNumber));
+      coll.MarkAsChild();
+      return coll;
     }
 
 

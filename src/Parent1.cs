@@ -70,6 +70,7 @@ namespace MultiChild
     protected override void DataPortal_Create()
     {
       var args = new DataPortalHookArgs();
+      LoadProperty<ChildCollection>(ChildrenProperty, DataPortal.CreateChild<ChildCollection>());
       BusinessRules.CheckRules();
       base.DataPortal_Create();
     }
@@ -129,6 +130,7 @@ namespace MultiChild
           cmd.CommandType = System.Data.CommandType.StoredProcedure;
           var args = new DataPortalHookArgs(cmd);
           DoInsertUpdate(cmd);
+          cmd.Parameters["@Parent1ID"].Direction = System.Data.ParameterDirection.Output;
           cmd.ExecuteNonQuery();
           // The ID is loaded before the children are saved, so each child's insert receives it
           // through ParentID.

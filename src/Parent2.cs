@@ -56,6 +56,7 @@ namespace MultiChild
     protected override void DataPortal_Create()
     {
       var args = new DataPortalHookArgs();
+      LoadProperty(ChildrenProperty, DataPortal.CreateChild<ChildCollection>());
       BusinessRules.CheckRules();
       base.DataPortal_Create();
     }
@@ -117,6 +118,7 @@ namespace MultiChild
           cmd.CommandType = CommandType.StoredProcedure;
           var args = new DataPortalHookArgs(cmd);
           DoInsertUpdate(cmd);
+          cmd.Parameters["@Parent2ID"].Direction = ParameterDirection.Output;
           cmd.ExecuteNonQuery();
           // Reads back the @Parent2ID value after execution, so the key the database assigns
           // becomes the object's ID before children are saved and can reference it.
