@@ -4,7 +4,7 @@
 # db/MultiChild.sql. Safe to run again on a running server.
 set -euo pipefail
 cd "$(dirname "$0")/.."
-if ! command -v mariadbd >/dev/null; then
+if ! command -v mysqld_safe >/dev/null; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mariadb-server >/dev/null
 fi
