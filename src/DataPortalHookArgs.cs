@@ -1,4 +1,3 @@
-using System;
 using Csla.Data;
 using System.Data.SqlClient;
 
