@@ -72,7 +72,6 @@ namespace MultiChild
     [RunLocal]
     protected override void Child_Create()
     {
-      var args = new DataPortalHookArgs();
       BusinessRules.CheckRules();
       base.Child_Create();
     }
@@ -87,7 +86,6 @@ namespace MultiChild
       LoadProperty<Int32>(ChildIDProperty, dr.GetInt32("ChildID"));
       LoadProperty<Int32>(ParentIDProperty, dr.GetInt32("ParentID"));
       LoadProperty<Int32>(ParentNumberProperty, dr.GetInt32("ParentNumber"));
-      var args = new DataPortalHookArgs(dr);
     }
 
     /// <summary>
@@ -104,7 +102,6 @@ namespace MultiChild
           cmd.CommandType = System.Data.CommandType.StoredProcedure;
           cmd.Parameters.AddWithValue("@ParentID", parent.ParentID);
           cmd.Parameters.AddWithValue("@ParentNumber", parent.ParentNumber);
-          var args = new DataPortalHookArgs(cmd);
           DoInsertUpdate(cmd);
           cmd.Parameters["@ChildID"].Direction = System.Data.ParameterDirection.Output;
           cmd.ExecuteNonQuery();
@@ -127,7 +124,6 @@ namespace MultiChild
           {
             cmd.Transaction = ctx.Transaction;
             cmd.CommandType = System.Data.CommandType.StoredProcedure;
-            var args = new DataPortalHookArgs(cmd);
             DoInsertUpdate(cmd);
             cmd.ExecuteNonQuery();
             MarkOld();
@@ -138,7 +134,6 @@ namespace MultiChild
 
     private void DoInsertUpdate(SqlCommand cmd)
     {
-      var args = new DataPortalHookArgs(cmd);
         // The type is forced to Int32 rather than inferred from the value.
         cmd.Parameters.AddWithValue("@ChildID", ReadProperty<Int32>(ChildIDProperty)).DbType = System.Data.DbType.Int32;
     }
@@ -155,7 +150,6 @@ namespace MultiChild
             cmd.Transaction = ctx.Transaction;
             cmd.CommandType = System.Data.CommandType.StoredProcedure;
             cmd.Parameters.AddWithValue("@ChildID", ReadProperty<Int32>(ChildIDProperty));
-            var args = new DataPortalHookArgs(cmd);
             cmd.ExecuteNonQuery();
           }
         }

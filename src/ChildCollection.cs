@@ -110,7 +110,6 @@ public Criteria(Int32 parentID, Int32 parentNumber)
           cmd.CommandType = System.Data.CommandType.StoredProcedure;
           cmd.Parameters.AddWithValue("@ParentID", crit.ParentID);
           cmd.Parameters.AddWithValue("@ParentNumber", crit.ParentNumber);
-          var args = new DataPortalHookArgs(cmd, crit);
           LoadCollection(cmd);
         }
       }

@@ -69,7 +69,6 @@ namespace MultiChild
     [RunLocal]
     protected override void DataPortal_Create()
     {
-      var args = new DataPortalHookArgs();
       LoadProperty<ChildCollection>(ChildrenProperty, DataPortal.CreateChild<ChildCollection>());
       BusinessRules.CheckRules();
       base.DataPortal_Create();
@@ -83,7 +82,6 @@ namespace MultiChild
         {
           cmd.CommandType = System.Data.CommandType.StoredProcedure;
           cmd.Parameters.AddWithValue("@Parent1ID", parent1ID);
-          var args = new DataPortalHookArgs(cmd, parent1ID);
           Fetch(cmd);
         }
       }
@@ -110,7 +108,6 @@ namespace MultiChild
       // Value properties
       LoadProperty<int>(Parent1IDProperty, dr.GetInt32("Parent1ID"));
       LoadProperty<string>(NameProperty, dr.GetString("Name"));
-      var args = new DataPortalHookArgs(dr);
     }
 
     private void FetchChildren(Int32 parent1ID)
@@ -128,7 +125,6 @@ namespace MultiChild
         {
           cmd.Transaction = ctx.Transaction;
           cmd.CommandType = System.Data.CommandType.StoredProcedure;
-          var args = new DataPortalHookArgs(cmd);
           DoInsertUpdate(cmd);
           cmd.Parameters["@Parent1ID"].Direction = System.Data.ParameterDirection.Output;
           cmd.ExecuteNonQuery();
@@ -156,7 +152,6 @@ protected override void DataPortal_Update()
           {
             cmd.Transaction = ctx.Transaction;
             cmd.CommandType = System.Data.CommandType.StoredProcedure;
-            var args = new DataPortalHookArgs(cmd);
             DoInsertUpdate(cmd);
             cmd.ExecuteNonQuery();
           }
@@ -169,7 +164,6 @@ protected override void DataPortal_Update()
 
     private void DoInsertUpdate(SqlCommand cmd)
     {
-      var args = new DataPortalHookArgs(cmd);
         cmd.Parameters.AddWithValue("@Parent1ID", ReadProperty<Int32>(Parent1IDProperty)).DbType = System.Data.DbType.Int32;cmd.Parameters.AddWithValue("@Name", ReadProperty<String>(NameProperty)).DbType = System.Data.DbType.String;
     }
 
@@ -190,7 +184,6 @@ protected override void DataPortal_Update()
           cmd.Transaction = ctx.Transaction;
           cmd.CommandType = System.Data.CommandType.StoredProcedure;
           cmd.Parameters.AddWithValue("@Parent1ID", parent1ID);
-          var args = new DataPortalHookArgs(cmd, parent1ID);
           cmd.ExecuteNonQuery();
         }
         // remove all child objects

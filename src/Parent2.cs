@@ -55,7 +55,6 @@ namespace MultiChild
     [RunLocal()]
     protected override void DataPortal_Create()
     {
-      var args = new DataPortalHookArgs();
       LoadProperty(ChildrenProperty, DataPortal.CreateChild<ChildCollection>());
       BusinessRules.CheckRules();
       base.DataPortal_Create();
@@ -69,7 +68,6 @@ namespace MultiChild
         {
           cmd.CommandType = CommandType.StoredProcedure;
           cmd.Parameters.AddWithValue("@Parent2ID", parent2ID);
-          var args = new DataPortalHookArgs(cmd, parent2ID);
           Fetch(cmd);
         }
       }
@@ -98,7 +96,6 @@ namespace MultiChild
       // Value properties
       LoadProperty(Parent2IDProperty, dr.GetInt32("Parent2ID"));
       LoadProperty(NameProperty, dr.GetString("Name"));
-      var args = new DataPortalHookArgs(dr);
     }
     
     private void FetchChildren(int parent2ID)
@@ -116,7 +113,6 @@ namespace MultiChild
         {
           cmd.Transaction = ctx.Transaction;
           cmd.CommandType = CommandType.StoredProcedure;
-          var args = new DataPortalHookArgs(cmd);
           DoInsertUpdate(cmd);
           cmd.Parameters["@Parent2ID"].Direction = ParameterDirection.Output;
           cmd.ExecuteNonQuery();
@@ -142,7 +138,6 @@ namespace MultiChild
           {
             cmd.Transaction = ctx.Transaction;
             cmd.CommandType = CommandType.StoredProcedure;
-            var args = new DataPortalHookArgs(cmd);
             DoInsertUpdate(cmd);
             cmd.ExecuteNonQuery();
           }
@@ -154,7 +149,6 @@ namespace MultiChild
 
     private void DoInsertUpdate(SqlCommand cmd)
     {
-      var args = new DataPortalHookArgs(cmd);
       cmd.Parameters.AddWithValue("@Parent2ID", ReadProperty(Parent2IDProperty)).DbType = DbType.Int32;
       cmd.Parameters.AddWithValue("@Name", ReadProperty(NameProperty)).DbType = DbType.String;
     }
@@ -173,7 +167,6 @@ namespace MultiChild
           cmd.Transaction = ctx.Transaction;
           cmd.CommandType = CommandType.StoredProcedure;
           cmd.Parameters.AddWithValue("@Parent2ID", parent2ID);
-          var args = new DataPortalHookArgs(cmd, parent2ID);
           cmd.ExecuteNonQuery();
         }
         // Lets the field manager act on the children after the parent row's delete, within the
